@@ -34,7 +34,7 @@ namespace BeldaVo
         {
             get
             {
-                return File.Exists(Path.GetPathRoot(Environment.SystemDirectory) + "\\windows\\syswow64\\notepad.exe");
+                return Environment.OSVersion.Platform == PlatformID.Win32NT && Environment.Is64BitOperatingSystem;
             }
         }
 
