@@ -48,14 +48,14 @@ namespace BeldaVo.Tests
         {
             Directory.CreateDirectory(SupportData + "Devices");
             File.WriteAllText(SupportData + "Devices" + Sep + "MessagesMeta.json", "{\"Sequence\":1,\"Messages\":[{\"Guid\":\"other\",\"HtmlFile\":\"Other.html\"},{\"Guid\":\"m-1\",\"HtmlFile\":\"Battery.html\"}]}");
-            WriteCee("actions.cee", Element("Action", "Type", "3", "GUID", "m-1", "Status", "2") +
+            WriteCee("actions.cee", Element("Action", "Type", "1", "GUID", "m-1", "Status", "2") +
                 Element("Action", "Type", "0", "GUID", "u-1", "Status", "1", "SoftPAQ", "sp140000", "Importance", "Critical", "Result", "5"));
 
             RunReports();
 
             Assert.Equal(2, Requests.Count);
             NameValueCollection message = Report("Messages.html");
-            Assert.Equal(new[] { "m-1", "Battery.html", "2", "3" }, new[] { message["GUID"], message["Name"], message["Status"], message["Type"] });
+            Assert.Equal(new[] { "m-1", "Battery.html", "2", "1" }, new[] { message["GUID"], message["Name"], message["Status"], message["Type"] });
             NameValueCollection update = Report("Updates.html");
             Assert.Equal(new[] { "u-1", "sp140000", "Critical", "1", "5", "0" }, new[] { update["GUID"], update["Softpaq"], update["Importance"], update["Status"], update["Result"], update["Type"] });
         }
