@@ -77,7 +77,7 @@ namespace BeldaVo
                     File.WriteAllLines(CacheFile, reports);
                 }
 
-                Report_Cache.AppSecurity.AddFileSecurity(CacheFile, FileSystemRights.FullControl, AccessControlType.Allow);
+                Report_Cache.AppSecurity.AddFileSecurity(CacheFile, FileSystemRights.Read, AccessControlType.Allow);
             }
             catch (Exception e)
             {

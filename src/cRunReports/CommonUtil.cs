@@ -89,7 +89,7 @@ namespace BeldaVo
                 }
                 catch
                 {
-                    return IsHPSA9 ? "9.6.0.0" : "8.7.0.0";
+                    return HP.SupportFramework.Common.Utilities.HPSA9Common.IsHPSA9OrHigher ? "9.6.0.0" : "8.7.0.0";
                 }
             }
         }
