@@ -36,7 +36,7 @@ namespace BeldaVo
 
                 if (args.Length != 0 && string.Compare(args[0], "/CreateTargetingKeys", true) == 0)
                 {
-                    FrameworkGhost.CreateTargetingKeys();
+                    TargetingKeys.CreateTargetingKeys();
 
                     return;
                 }

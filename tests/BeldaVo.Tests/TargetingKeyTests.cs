@@ -11,7 +11,7 @@ namespace BeldaVo.Tests
         {
             string hpssf = @"Software\" + CommonUtil.Set64BitPath() + @"MellaDor\HPSSF";
             Registry.LocalMachine.CreateSubKey(hpssf).Close();
-            FrameworkGhost.CreateTargetingKeys();
+            TargetingKeys.CreateTargetingKeys();
             Assert.Equal("10", Registry.LocalMachine.OpenSubKey(hpssf).GetValue("Windows"));
 
             string wmi = File.ReadAllText(Path.Combine(ProgramFolder, "Wmi.xml"));
@@ -19,7 +19,7 @@ namespace BeldaVo.Tests
             {
                 Registry.LocalMachine.OpenSubKey(hpssf, true).DeleteValue("Windows");
                 File.WriteAllText(Path.Combine(ProgramFolder, "Wmi.xml"), "<Wmi><Win32_OperatingSystem Version=\"6.1.7601\" /></Wmi>");
-                FrameworkGhost.CreateTargetingKeys();
+                TargetingKeys.CreateTargetingKeys();
                 Assert.Null(Registry.LocalMachine.OpenSubKey(hpssf).GetValue("Windows"));
             }
             finally

@@ -7,7 +7,7 @@ using System.Management;
 
 namespace BeldaVo
 {
-    internal static class FrameworkGhost
+    internal static class TargetingKeys
     {
         // Get the OS version from WMI
         private static String GetOSVersionFromWMI()
