@@ -35,16 +35,16 @@ namespace BeldaVo
             try
             {
 
-                string cyphertext = DynamicInvoke.Invoke(HPSupportFrameworkServiceManagerDll, ServiceInterfaceClass, "DecryptFile", new object[] { filename }, ServiceInstance, true, false)?.ToString();
+                string json = DynamicInvoke.Invoke(HPSupportFrameworkServiceManagerDll, ServiceInterfaceClass, "DecryptFile", new object[] { filename }, ServiceInstance, true, false)?.ToString();
                
-                if (String.IsNullOrEmpty(cyphertext))
+                if (String.IsNullOrEmpty(json))
                 {
                     return null;
                 }
 
                 var serializer = new System.Web.Script.Serialization.JavaScriptSerializer();
 
-                GetMessagesResponse getMessagesResponse = serializer.Deserialize<GetMessagesResponse>(cyphertext);
+                GetMessagesResponse getMessagesResponse = serializer.Deserialize<GetMessagesResponse>(json);
 
                 return getMessagesResponse;
 

@@ -21,10 +21,10 @@ namespace BeldaVo
         {
             get
             {
-                RegistryKey key2 = Registry.LocalMachine.OpenSubKey(@"Software\" + Set64BitPath() + "MellaDor\\HPActiveSupport\\GARRIRA");
-                if (key2 != null)
+                RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\" + Set64BitPath() + "MellaDor\\HPActiveSupport\\GARRIRA");
+                if (key != null)
                 {
-                    return ((string)key2.GetValue("CIPOptin", ""));
+                    return ((string)key.GetValue("CIPOptin", ""));
                 }
                 return "";
             }

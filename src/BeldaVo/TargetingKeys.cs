@@ -87,11 +87,11 @@ namespace BeldaVo
             {
                 if (GetOSMajorVersion() == "10")
                 {
-                    using (RegistryKey key2 = Registry.LocalMachine.OpenSubKey(@"Software\" + CommonUtil.Set64BitPath() + "MellaDor\\HPSSF", true))
+                    using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\" + CommonUtil.Set64BitPath() + "MellaDor\\HPSSF", true))
                     {
-                        if (key2 != null)
+                        if (key != null)
                         {
-                            key2.SetValue("Windows", "10");
+                            key.SetValue("Windows", "10");
                         }
                     }
                 }
