@@ -44,9 +44,7 @@ namespace BeldaVo
 
                 var serializer = new System.Web.Script.Serialization.JavaScriptSerializer();
 
-                GetMessagesResponse getMessagesResponse = serializer.Deserialize<GetMessagesResponse>(json);
-
-                return getMessagesResponse;
+                return serializer.Deserialize<GetMessagesResponse>(json);
 
             }
             catch (Exception)

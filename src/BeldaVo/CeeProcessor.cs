@@ -165,8 +165,7 @@ namespace BeldaVo
                 String sessionId = CommonUtil.GetSessionIDFromReg();
                 if (string.IsNullOrEmpty(sessionId))
                 {
-                    Guid guid = Guid.NewGuid();
-                    sessionId = guid.ToString();
+                    sessionId = Guid.NewGuid().ToString();
                 }
 
 
@@ -360,9 +359,7 @@ namespace BeldaVo
                 return true;
             }
 
-            String hpsaPath = CommonUtil.HPSAPath;
-
-            return FileSearch(hpsaPath, appName + ".exe", true);
+            return FileSearch(CommonUtil.HPSAPath, appName + ".exe", true);
         }
 
         private bool FileSearch(String searchDir, String fileToSearch, bool searchInSubDirs)

@@ -24,7 +24,7 @@ namespace BeldaVo
                 RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\" + Set64BitPath() + "MellaDor\\HPActiveSupport\\GARRIRA");
                 if (key != null)
                 {
-                    return ((string)key.GetValue("CIPOptin", ""));
+                    return (string)key.GetValue("CIPOptin", "");
                 }
                 return "";
             }

@@ -127,7 +127,7 @@ namespace BeldaVo
                         major = 5;
                     }
 
-                    string osVersion = major.ToString() + "." + productType.ToString() + ".";
+                    string osVersion = major.ToString() + "." + productType + ".";
                     if ((bit != null) && (bit.Length > 2))
                     {
                         bit = bit.Substring(0, 2);
@@ -240,7 +240,7 @@ namespace BeldaVo
 
                     if (string.IsNullOrEmpty(prdLine) || (prdLine.Length >= 11 && !singleLetterSupportPattern.IsMatch(prdLine)))
                     {
-                        prdLine = "^" + "^";
+                        prdLine = "^^";
                     }
                     else if (prdLine.Length >= 11)
                     {
@@ -249,7 +249,7 @@ namespace BeldaVo
                 }
                 catch
                 {
-                    prdLine = "^" + "^";
+                    prdLine = "^^";
                 }
 
                 return prdLine;

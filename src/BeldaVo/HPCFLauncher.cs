@@ -83,13 +83,13 @@ namespace BeldaVo
 
                 if (DebugLog.IsDebug)
                 {
-                    DebugLog.LogDebugMessage($"Probability: {probability.ToString()}%");
+                    DebugLog.LogDebugMessage($"Probability: {probability}%");
                 }
 
                 int seed = new Random().Next(1, 100);
                 if (DebugLog.IsDebug)
                 {
-                    DebugLog.LogDebugMessage($"Random Number: {seed.ToString()}");
+                    DebugLog.LogDebugMessage($"Random Number: {seed}");
                 }
 
                 if (seed > probability)
@@ -272,8 +272,7 @@ namespace BeldaVo
         {
             try
             {
-                string versionExpectHPCF = hpcfVersion;
-                Version versionExpect = new Version(versionExpectHPCF);
+                Version versionExpect = new Version(hpcfVersion);
 
                 FileVersionInfo exeFileVersionInfo = FileVersionInfo.GetVersionInfo(fileFullName);
                 Version versionCurrent = new Version(exeFileVersionInfo.FileVersion);
@@ -295,8 +294,7 @@ namespace BeldaVo
         {
             try
             {
-                string versionExpectHPCF = hpcfVersion;
-                Version versionExpect = new Version(versionExpectHPCF);
+                Version versionExpect = new Version(hpcfVersion);
 
                 FileVersionInfo exeFileVersionInfo = FileVersionInfo.GetVersionInfo(fileFullName);
                 Version versionCurrent = new Version(exeFileVersionInfo.FileVersion);

@@ -162,24 +162,23 @@ namespace BeldaVo
                             string p_result = "";
                             foreach (string key in propertyDictionary.Keys)
                             {
-                                string keyStr = key;
-                                if (!string.IsNullOrEmpty(keyStr))
+                                if (!string.IsNullOrEmpty(key))
                                 {
-                                    if (keyStr.StartsWith("d"))
+                                    if (key.StartsWith("d"))
                                     {
                                         if (d_result != "")
                                         {
                                             d_result += ";";
                                         }
-                                        d_result += keyStr + ':' + propertyDictionary[key];
+                                        d_result += key + ':' + propertyDictionary[key];
                                     }
-                                    else if(keyStr.StartsWith("p"))
+                                    else if(key.StartsWith("p"))
                                     {
                                         if (p_result != "")
                                         {
                                             p_result += ";";
                                         }
-                                        p_result += keyStr + ':' + propertyDictionary[key];
+                                        p_result += key + ':' + propertyDictionary[key];
                                     }
                                 }
                             }
@@ -210,7 +209,7 @@ namespace BeldaVo
             {
                 if (DebugLog.IsDebug)
                 {
-                    DebugLog.LogDebugMessage($"Send HpHwDiag Report exception: {e.ToString()}");
+                    DebugLog.LogDebugMessage($"Send HpHwDiag Report exception: {e}");
                 }
             }
         }

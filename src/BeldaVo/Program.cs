@@ -22,7 +22,7 @@ namespace BeldaVo
 
                 if (DebugLog.IsDebug)
                 {
-                    DebugLog.LogDebugMessage("============Begin " + Application.ProductName + " v" + Application.ProductVersion.ToString() + "============");
+                    DebugLog.LogDebugMessage("============Begin " + Application.ProductName + " v" + Application.ProductVersion + "============");
                 }
 
                 mut.WaitOne();
